@@ -1,0 +1,11 @@
+/*
+ * Process-wide mutable settings; DEBUG is switched on by the -debug argument.
+ */
+namespace CarbApp
+{
+    public static class GlobalVar
+    {
+        public static bool DEBUG = false;
+        public static int CUTOFFstructs = 10;
+    }
+}
