@@ -354,6 +354,7 @@ namespace CarbApp
                             Console.WriteLine("...[Node.deleteAtom]deleted " + fullAtomName + " in node " + this.getName());
                         deleteEntryIndex(i);
                         foundOMatch = true;
+                        break;
                     }
                 }
             }
