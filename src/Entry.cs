@@ -112,7 +112,7 @@ namespace CarbApp
             // Names shorter than four characters start in column 14, as PDB does for one-letter elements.
             string name = atomName.Length < 4 ? " " + atomName : atomName;
             line = String.Format(CultureInfo.InvariantCulture,
-                "{0,-6}{1,5} {2,-4} {3,-4}{4,4}    {5,8:F3}{6,8:F3}{7,8:F3}{8,6:F2}{9,6:F2}      {10,-4}{11,2}",
+                "{0,-6}{1,5} {2,-4} {3,-4} {4,4}    {5,8:F3}{6,8:F3}{7,8:F3}{8,6:F2}{9,6:F2}      {10,-4}{11,2}",
                 record, id % 100000, name, nodeAbbrev, resNo % 10000, x, y, z, 1.0, 0.0, "CARB", getElement(atomName));
         }
 

@@ -37,7 +37,7 @@ namespace CarbApp.Tests
             return captured.ToString();
         }
 
-        private class Atom { public int Id, Res; public string Name, ResName; public double[] Xyz; }
+        private class Atom { public int Id, Res; public string Name, ResName, Segment, Element; public double[] Xyz; }
 
         // HETATM/ATOM lines of a PDB file, read by their fixed columns.
         private static List<Atom> Atoms(string pdb)
@@ -48,7 +48,9 @@ namespace CarbApp.Tests
                 Name = l.Substring(12, 4).Trim(),
                 ResName = l.Substring(17, 4).Trim(),
                 Res = int.Parse(l.Substring(22, 4)),
-                Xyz = new[] { 30, 38, 46 }.Select(c => double.Parse(l.Substring(c, 8), CultureInfo.InvariantCulture)).ToArray()
+                Xyz = new[] { 30, 38, 46 }.Select(c => double.Parse(l.Substring(c, 8), CultureInfo.InvariantCulture)).ToArray(),
+                Segment = l.Substring(72, 4),
+                Element = l.Substring(76, 2).Trim()
             }).ToList();
         }
 
@@ -84,6 +86,9 @@ namespace CarbApp.Tests
             Assert.Equal(Enumerable.Range(1, 45), atoms.Select(a => a.Id));
             Assert.Equal(new[] { 1, 2 }, atoms.Select(a => a.Res).Distinct().OrderBy(r => r));
             Assert.All(atoms, a => Assert.Equal("BGLC", a.ResName));
+            // PDB columns: residue number 23-26, x/y/z 31-54, segment id 73-76, element 77-78.
+            Assert.All(atoms, a => Assert.Equal(("CARB", a.Name.Substring(0, 1)), (a.Segment, a.Element)));
+            Assert.Equal(new[] { 1.460, 0.000, -0.250 }, atoms[0].Xyz);
             Assert.InRange(LinkDistance(atoms, "C1", "O4"), 1.38, 1.48);
             // The hydroxyl O1 of the linked residue is removed, the ring O5 stays.
             Assert.Equal(1, atoms.Count(a => a.Name == "O1"));
@@ -102,7 +107,7 @@ namespace CarbApp.Tests
             Assert.InRange(LinkDistance(atoms, "C1", "O3"), 1.38, 1.48);
             Assert.InRange(LinkDistance(atoms, "C1", "O6"), 1.38, 1.48);
             AssertNoClash(atoms);
-            Assert.True(File.Exists(Out("br_prePSFgen.pdb")));
+            Assert.Equal(66, Atoms(Out("br_prePSFgen.pdb")).Count(a => a.Segment == "CARB"));
 
             string[] psf = File.ReadAllLines(Out("br.psf"));
             int natom = Array.FindIndex(psf, l => l.Contains("!NATOM"));
