@@ -67,7 +67,7 @@ namespace CarbApp
             Console.WriteLine("  -i TERM       build the structure of TERM, e.g. bDGlcp(1->4)bDGlcp");
             Console.WriteLine("  -f FILE       read the term from the first line of FILE");
             Console.WriteLine("  -o NAME       write NAME.pdb (default: output)");
-            Console.WriteLine("  -r N          number of units for a repeating term such as -4)bDGlcp(1- (default: 5)");
+            Console.WriteLine("  -r N          number of units for a repeating term such as ->4)bDGlcp(1-> (default: 5)");
             Console.WriteLine("  -d FILE       look up phi/psi angles in FILE first (lines 'child pos pos parent,2,phi psi,...' up to END)");
             Console.WriteLine("  -c            cycle through the angle options for repeated identical linkages");
             Console.WriteLine("  -all          write every collision-free structure, one after another, into NAME.pdb");

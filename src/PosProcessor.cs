@@ -341,9 +341,6 @@ namespace CarbApp
 
             //otherwise we are going to attempt to connect the  next residue  (nodeNumber)
             if (GlobalVar.DEBUG) Console.WriteLine("\n [PosProcessor.Link] Connecting node " + nodeNumber +" number (" +nodes[nodeNumber].getName()+")");
-              
-            // reset angle counter
-            nodes[nodeNumber].resetRotationCounter();
 
             // try to rotate and connect node, until no valid structures
             while (link(nodes, nodeNumber))

@@ -164,12 +164,18 @@ namespace CarbApp.Tests
         }
 
         [Fact]
-        public void CycleDihedrals_StillBuildsRepeatedLinkages()
+        public void CycleDihedrals_GiveRepeatedLinkagesTheNextAngleOptions()
         {
-            string output = Run("-i", "->4)bDGlcp(1->", "-r", "3", "-c", "-o", Out("cyc"));
+            // The angles printed for each placed residue, in order.
+            Func<string, string[]> angles = output => output.Split('\n')
+                .Where(l => l.Contains("with dihedral angles =")).Select(l => l.Split('=')[1].Trim()).ToArray();
 
-            Assert.Contains("PDB file Built", output);
-            Assert.Equal(3, Atoms(Out("cyc.pdb")).Select(a => a.Res).Distinct().Count());
+            string[] cycled = angles(Run("-i", "->4)bDGlcp(1->", "-r", "4", "-c", "-o", Out("cyc")));
+            string[] plain = angles(Run("-i", "->4)bDGlcp(1->", "-r", "4", "-o", Out("cyc")));
+
+            // The rows of bDGlcp 1 4 bDGlcp in dihedrals.txt, in order; without -c the first each time.
+            Assert.Equal(new[] { "40.001,0.001", "50.001,-19.999", "30.001,20.001" }, cycled);
+            Assert.Equal(new[] { "40.001,0.001", "40.001,0.001", "40.001,0.001" }, plain);
         }
 
         [Fact]
