@@ -13,9 +13,11 @@ namespace CarbApp
 
         /// <summary>
         /// Returns -1 when no heavy atom of residue nodeIndex is closer than CLASHdistance to a heavy
-        /// atom of a residue placed before it, else the index of the first such residue. The atoms
-        /// that form the linkage to its parent (the six names of Connecting.getLinkageAtomNames)
-        /// are left out of the test against that parent.
+        /// atom of a residue placed before it, else the index of the first such residue. Against its
+        /// parent, only the pairs that the linkage itself brings close are left out (names from
+        /// Connecting.getLinkageAtomNames): the child's linking O (it sits on the parent's and is
+        /// deleted), the child's linking C against the parent's linking O and C, and the parent's
+        /// linking O against the child's atoms bonded to that C.
         /// </summary>
         public static int checkCollision(Node[] nodes, int nodeIndex)
         {
@@ -23,6 +25,8 @@ namespace CarbApp
             int parentLinkage = nodes[nodeIndex].getParentLink();
             int childLinkage = nodes[parentIndex].getChildLinkWithIndex(nodeIndex);
             string[] linkAtoms = Connecting.getLinkageAtomNames(nodes[nodeIndex], parentLinkage, nodes[parentIndex], childLinkage);
+
+            double[] linkC = nodes[nodeIndex].getAtomPosition(linkAtoms[1], 0);
 
             Entry[] current = nodes[nodeIndex].getEntries();
             for (int j = 0; j < nodeIndex; j++)
@@ -32,16 +36,16 @@ namespace CarbApp
                 {
                     string nameA = a.getAtomName();
                     if (nameA == null || Entry.getElement(nameA).Equals("H")) continue;
-                    if (j == parentIndex && Array.IndexOf(linkAtoms, nameA, 0, 3) != -1) continue;
+                    if (j == parentIndex && nameA == linkAtoms[2]) continue;
                     double[] posA = a.getXYZpos();
+                    bool bondedToLinkC = nameA != linkAtoms[1] && distance(posA, linkC) < 1.75;
                     foreach (Entry b in other)
                     {
                         string nameB = b.getAtomName();
                         if (nameB == null || Entry.getElement(nameB).Equals("H")) continue;
-                        if (j == parentIndex && Array.IndexOf(linkAtoms, nameB, 3, 3) != -1) continue;
-                        double[] posB = b.getXYZpos();
-                        double dx = posA[0] - posB[0], dy = posA[1] - posB[1], dz = posA[2] - posB[2];
-                        if (Math.Sqrt(dx * dx + dy * dy + dz * dz) < CLASHdistance)
+                        if (j == parentIndex && nameB == linkAtoms[3] && (nameA == linkAtoms[1] || bondedToLinkC)) continue;
+                        if (j == parentIndex && nameA == linkAtoms[1] && nameB == linkAtoms[4]) continue;
+                        if (distance(posA, b.getXYZpos()) < CLASHdistance)
                         {
                             if (GlobalVar.DEBUG) Console.WriteLine("\n...[Collision.checkCollision] " + nameA + " of residue " + nodeIndex + " clashes with " + nameB + " of residue " + j);
                             return j;
@@ -50,6 +54,12 @@ namespace CarbApp
                 }
             }
             return -1;
+        }
+
+        private static double distance(double[] p, double[] q)
+        {
+            double dx = p[0] - q[0], dy = p[1] - q[1], dz = p[2] - q[2];
+            return Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
     }
 }

@@ -230,14 +230,20 @@ namespace CarbApp.Tests
             Assert.False(File.Exists(Out("bad.pdb")));
         }
 
-        [Fact]
-        public void Collision_FindsResiduesOnTopOfEachOther_AndNoneAfterJoining()
+        // Parses term and places its residues at their template positions, as processInput does.
+        private static Node[] Placed(string term)
         {
             InputLoader loader = new InputLoader();
-            loader.processInput("bDGlcp(1->4)bDGlcp", 5);
+            loader.processInput(term, 5);
             Node[] nodes = loader.getNodes();
             new PosDefault(nodes).setDefaultNodePositions();
+            return nodes;
+        }
 
+        [Fact]
+        public void Collision_FindsResiduesOnTopOfEachOther_AndAResidueOnItsParentsRing()
+        {
+            Node[] nodes = Placed("bDGlcp(1->4)bDGlcp");
             // Both residues still stand at the template's position.
             Assert.Equal(0, Collision.checkCollision(nodes, 1));
 
@@ -245,6 +251,18 @@ namespace CarbApp.Tests
             processor.joinResidues(nodes, string.Empty);
             Assert.True(processor.findValidStructure(nodes));
             Assert.Equal(-1, Collision.checkCollision(nodes, 1));
+
+            // With these psi-near-0 options (and the psi shifts tried after each) the linked C1
+            // lands on the parent's O5 (1->6) or O6 (1->4 onto Gal): no placement may pass.
+            string options = ",2,-40 -20,-30 10,-60 -40,-40 30\n";
+            File.WriteAllText(Out("ring.txt"), "aDManp 1 6 aDGlcp" + options + "aDGlcp 1 4 bDGalp" + options + "END\n");
+            foreach (string term in new[] { "aDManp(1->6)aDGlcp", "aDGlcp(1->4)bDGalp" })
+            {
+                nodes = Placed(term);
+                processor = new PosProcessor(nodes, term, false);
+                processor.joinResidues(nodes, Out("ring.txt"));
+                Assert.False(processor.findValidStructure(nodes), term);
+            }
         }
     }
 }
