@@ -168,7 +168,7 @@ namespace CarbApp
                 }
                 else if (sugarCode.Equals("N"))
                 {
-                    linkAtom[5] = String.Empty;
+                    linkAtom[5] = "HN";
                     linkAtom[4] = "H";
                     linkAtom[3] = "N";
                 }

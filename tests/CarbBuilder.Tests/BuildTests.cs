@@ -153,6 +153,14 @@ namespace CarbApp.Tests
             Assert.Contains(atoms, a => a.Name == "CM" && a.Res != p.Res);
             Assert.InRange(LinkDistance(atoms, "C1", "O4"), 1.38, 1.48);
             AssertNoClash(atoms);
+
+            // The amine's H and the phosphate's O's at position 2 stay off the ring's C2 and O3.
+            Run("-i", "bDGlcp2N", "-o", Out("n"));
+            List<Atom> amine = Atoms(Out("n.pdb"));
+            Assert.All(amine.Where(a => a.Name.StartsWith("HN")), h => Assert.True(Distance(h, amine.Single(a => a.Name == "C2")) > 1.9));
+            Run("-i", "bDGlcp2P", "-o", Out("p"));
+            List<Atom> phosphate = Atoms(Out("p.pdb"));
+            Assert.All(phosphate.Where(a => a.Name.StartsWith("OP")), o => Assert.True(Distance(o, phosphate.Single(a => a.Name == "O3")) > 2.5));
         }
 
         [Fact]
