@@ -100,6 +100,11 @@ namespace CarbApp
             return charge;
         }
 
+        public void addCharge(double amount)
+        {
+            charge += amount;
+        }
+
         /// Element symbol: the first letter of the atom name (C, H, N, O, P, S).
         public static string getElement(string name)
         {

@@ -2,7 +2,8 @@
  * Writes the topology of a built structure: filename.psf (PSF EXT layout: atoms, bonds, angles,
  * dihedrals) and, on request, filename_psfgen.tcl, a script for the psfgen program that rebuilds
  * the same structure from a CHARMM carbohydrate topology and filename_prePSFgen.pdb.
- * Atom type and charge come from the residue templates, mass from the element. Bonds inside a
+ * Atom type and charge come from the residue templates (with the charges of deleted atoms moved
+ * onto their neighbours by Node.deleteAtom), mass from the element. Bonds inside a
  * residue are found by distance; the glycosidic bond of each residue to its parent is the bond
  * between its linking carbon and the parent's linking oxygen (Connecting.getLinkageAtomNames).
  */

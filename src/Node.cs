@@ -389,12 +389,29 @@ namespace CarbApp
         /// simple list conversions to remove the entry at the given index
         private void deleteEntryIndex(int index)
         {
+            // The charge of the deleted atom goes to the nearest atom left in the residue, the one
+            // it was bonded to, so that the residue keeps its total charge. The array is copied
+            // first: -all keeps copies of this node that share it.
+            int nearest = -1;
+            for (int j = 0; j < entries.Length; j++)
+            {
+                if (j != index && entries[j].getAtomName() != null && (nearest == -1 || squaredDistance(j, index) < squaredDistance(nearest, index)))
+                    nearest = j;
+            }
+            entries = (Entry[])entries.Clone();
+            if (nearest != -1) entries[nearest].addCharge(entries[index].getCharge());
             // List.Remove drops the first element that Equals entries[index], and the list is then
             // copied back into a new array.
             List<Entry> list = entries.ToList();
             Entry temp = entries[index];
             list.Remove(temp);
             entries = list.ToArray();
+        }
+
+        private double squaredDistance(int a, int b)
+        {
+            double[] p = entries[a].getXYZpos(), q = entries[b].getXYZpos();
+            return (p[0] - q[0]) * (p[0] - q[0]) + (p[1] - q[1]) * (p[1] - q[1]) + (p[2] - q[2]) * (p[2] - q[2]);
         }
 
         /// Getter for atom position in 3D space

@@ -54,6 +54,15 @@ namespace CarbApp.Tests
             }).ToList();
         }
 
+        // Sum of the charges (seventh field) of the !NATOM rows of a PSF file.
+        private static double PsfCharge(string psf)
+        {
+            string[] lines = File.ReadAllLines(psf);
+            int natom = Array.FindIndex(lines, l => l.Contains("!NATOM"));
+            return lines.Skip(natom + 1).Take(int.Parse(lines[natom].Split('!')[0]))
+                .Sum(l => double.Parse(l.Split(' ', StringSplitOptions.RemoveEmptyEntries)[6], CultureInfo.InvariantCulture));
+        }
+
         private static double Distance(Atom a, Atom b)
         {
             return Math.Sqrt(Enumerable.Range(0, 3).Sum(k => (a.Xyz[k] - b.Xyz[k]) * (a.Xyz[k] - b.Xyz[k])));
@@ -109,6 +118,8 @@ namespace CarbApp.Tests
             AssertNoClash(atoms);
             Assert.Equal(66, Atoms(Out("br_prePSFgen.pdb")).Count(a => a.Segment == "CARB"));
 
+            // The charges of the atoms that the linkages delete stay in the residues.
+            Assert.Equal(0.0, PsfCharge(Out("br.psf")), 6);
             string[] psf = File.ReadAllLines(Out("br.psf"));
             int natom = Array.FindIndex(psf, l => l.Contains("!NATOM"));
             Assert.Equal(66, int.Parse(psf[natom].Split('!')[0]));
@@ -133,10 +144,11 @@ namespace CarbApp.Tests
         [Fact]
         public void PsfWithoutPsfgenFlag_WritesNoScript()
         {
-            Run("-i", "aDManp(1->6)aDManp", "-o", Out("m"), "-PSF");
+            Run("-i", "aDManp6P(1->6)aDManp", "-o", Out("m"), "-PSF");
 
             Assert.InRange(LinkDistance(Atoms(Out("m.pdb")), "C1", "O6"), 1.38, 1.48);
-            Assert.True(File.Exists(Out("m.psf")));
+            // A phosphate monoester carries its whole charge of -2.
+            Assert.Equal(-2.0, PsfCharge(Out("m.psf")), 6);
             Assert.False(File.Exists(Out("m_psfgen.tcl")));
         }
 
@@ -189,11 +201,13 @@ namespace CarbApp.Tests
         [Fact]
         public void All_WritesSeveralStructuresIntoOneFile()
         {
-            Run("-i", "bDGlcp(1->4)bDGlcp", "-all", "-o", Out("all"));
+            Run("-i", "bDGlcp(1->4)bDGlcp(1->4)bDGlcp", "-all", "-PSF", "-o", Out("all"));
 
             string[] lines = File.ReadAllLines(Out("all.pdb"));
             Assert.True(lines.Count(l => l == "END") > 1);
-            Assert.Equal(0, Atoms(Out("all.pdb")).Count % 45);
+            Assert.Equal(0, Atoms(Out("all.pdb")).Count % 66);
+            // The structures share residues; each keeps its own charges when linkage atoms go.
+            Assert.Equal(0.0, PsfCharge(Out("all.psf")), 6);
         }
 
         [Fact]
