@@ -26,9 +26,8 @@ namespace CarbApp
             int childLinkage = nodes[parentIndex].getChildLinkWithIndex(nodeIndex);
             string[] linkAtoms = Connecting.getLinkageAtomNames(nodes[nodeIndex], parentLinkage, nodes[parentIndex], childLinkage);
 
-            double[] linkC = nodes[nodeIndex].getAtomPosition(linkAtoms[1], 0);
-
             Entry[] current = nodes[nodeIndex].getEntries();
+            Entry linkC = Array.Find(current, e => e.getAtomName() == linkAtoms[1]);
             for (int j = 0; j < nodeIndex; j++)
             {
                 Entry[] other = nodes[j].getEntries();
@@ -37,15 +36,15 @@ namespace CarbApp
                     string nameA = a.getAtomName();
                     if (nameA == null || Entry.getElement(nameA).Equals("H")) continue;
                     if (j == parentIndex && nameA == linkAtoms[2]) continue;
-                    double[] posA = a.getXYZpos();
-                    bool bondedToLinkC = nameA != linkAtoms[1] && distance(posA, linkC) < 1.75;
+                    // The linking C itself or an atom bonded to it.
+                    bool atLinkC = a.distanceTo(linkC) < 1.75;
                     foreach (Entry b in other)
                     {
                         string nameB = b.getAtomName();
                         if (nameB == null || Entry.getElement(nameB).Equals("H")) continue;
-                        if (j == parentIndex && nameB == linkAtoms[3] && (nameA == linkAtoms[1] || bondedToLinkC)) continue;
+                        if (j == parentIndex && nameB == linkAtoms[3] && atLinkC) continue;
                         if (j == parentIndex && nameA == linkAtoms[1] && nameB == linkAtoms[4]) continue;
-                        if (distance(posA, b.getXYZpos()) < CLASHdistance)
+                        if (a.distanceTo(b) < CLASHdistance)
                         {
                             if (GlobalVar.DEBUG) Console.WriteLine("\n...[Collision.checkCollision] " + nameA + " of residue " + nodeIndex + " clashes with " + nameB + " of residue " + j);
                             return j;
@@ -54,12 +53,6 @@ namespace CarbApp
                 }
             }
             return -1;
-        }
-
-        private static double distance(double[] p, double[] q)
-        {
-            double dx = p[0] - q[0], dy = p[1] - q[1], dz = p[2] - q[2];
-            return Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
     }
 }

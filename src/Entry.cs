@@ -105,6 +105,11 @@ namespace CarbApp
             charge += amount;
         }
 
+        public double distanceTo(Entry other)
+        {
+            return Math.Sqrt((x - other.x) * (x - other.x) + (y - other.y) * (y - other.y) + (z - other.z) * (z - other.z));
+        }
+
         /// Element symbol: the first letter of the atom name (C, H, N, O, P, S).
         public static string getElement(string name)
         {

@@ -40,7 +40,7 @@ namespace CarbApp
                 for (int b = a + 1; b < atoms.Count && atomNode[b] == atomNode[a]; b++)
                 {
                     bool hydrogen = Entry.getElement(atoms[a].getAtomName()) == "H" || Entry.getElement(atoms[b].getAtomName()) == "H";
-                    if (distance(atoms[a], atoms[b]) < (hydrogen ? 1.25 : 1.75)) addBond(a, b);
+                    if (atoms[a].distanceTo(atoms[b]) < (hydrogen ? 1.25 : 1.75)) addBond(a, b);
                 }
             }
             for (int i = 1; i < nodes.Length; i++)
@@ -49,12 +49,6 @@ namespace CarbApp
                 string[] link = Connecting.getLinkageAtomNames(nodes[i], nodes[i].getParentLink(), nodes[parent], nodes[parent].getChildLinkWithIndex(i));
                 addBond(findAtom(i, link[1]), findAtom(parent, link[3]));
             }
-        }
-
-        private static double distance(Entry a, Entry b)
-        {
-            double[] p = a.getXYZpos(), q = b.getXYZpos();
-            return Math.Sqrt((p[0] - q[0]) * (p[0] - q[0]) + (p[1] - q[1]) * (p[1] - q[1]) + (p[2] - q[2]) * (p[2] - q[2]));
         }
 
         private int findAtom(int node, string name)

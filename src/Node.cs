@@ -393,10 +393,15 @@ namespace CarbApp
             // it was bonded to, so that the residue keeps its total charge. The array is copied
             // first: -all keeps copies of this node that share it.
             int nearest = -1;
+            double nearestDistance = double.MaxValue;
             for (int j = 0; j < entries.Length; j++)
             {
-                if (j != index && entries[j].getAtomName() != null && (nearest == -1 || squaredDistance(j, index) < squaredDistance(nearest, index)))
+                double d = entries[j].distanceTo(entries[index]);
+                if (j != index && entries[j].getAtomName() != null && d < nearestDistance)
+                {
                     nearest = j;
+                    nearestDistance = d;
+                }
             }
             entries = (Entry[])entries.Clone();
             if (nearest != -1) entries[nearest].addCharge(entries[index].getCharge());
@@ -406,12 +411,6 @@ namespace CarbApp
             Entry temp = entries[index];
             list.Remove(temp);
             entries = list.ToArray();
-        }
-
-        private double squaredDistance(int a, int b)
-        {
-            double[] p = entries[a].getXYZpos(), q = entries[b].getXYZpos();
-            return (p[0] - q[0]) * (p[0] - q[0]) + (p[1] - q[1]) * (p[1] - q[1]) + (p[2] - q[2]) * (p[2] - q[2]);
         }
 
         /// Getter for atom position in 3D space
