@@ -4,10 +4,9 @@ using System.Threading;
 
 namespace CarbApp
 {
-    public static class GlobalVar
+    // The rest of GlobalVar (DEBUG, CUTOFFstructs) stands in GlobalVar.cs.
+    public static partial class GlobalVar
     {
-        public static bool DEBUG = false;
-        public static int CUTOFFstructs = 10;
         public static bool jiggle = false;
         public static int jiggle_value = 10;
     }

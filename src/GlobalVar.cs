@@ -3,7 +3,7 @@
  */
 namespace CarbApp
 {
-    public static class GlobalVar
+    public static partial class GlobalVar
     {
         public static bool DEBUG = false;
         public static int CUTOFFstructs = 10;

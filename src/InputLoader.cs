@@ -328,9 +328,8 @@ namespace CarbApp
                     else
                         nodes[prev].setChild(ind, linkage2);
 
-                    // Removes the child entry that slot ind-1 made for this residue. Only the
-                    // index is cleared; its link value stays in childrenLink, so that position
-                    // still counts as used in later Node checks.
+                    // Removes the child entry that slot ind-1 made for this residue, with its
+                    // link position, so that position is free again for later Node checks.
                     nodes[ind - 1].deleteChildWithIndex(ind);
                 }
 

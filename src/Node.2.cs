@@ -303,7 +303,7 @@ namespace CarbApp{
             {
                 //handle case when you want to delete O6. this is actually H16. This angle needs to be added since O6 will be deleted or replaced for other linkages
                 if (!found && atom.Equals("O6"))
-                { deleteAtom(6, "H"); }
+                { deleteAtom(0, "H16"); }
                 else{
                
                 throw new System.NoSuchAtomException("[Node.deleteAtom] Could not find atom name " + atom + " to delete in node " + getName() + "\n Are you trying to link to a position blocked by a substituent?");
@@ -404,7 +404,7 @@ namespace CarbApp{
             }
                 for (int i = 0; i < entries.Length; i++)
             {
-                if(entries[i].getAtomName().Equals(atomFull)){
+                if(entries[i].getAtomName() != null && entries[i].getAtomName().Equals(atomFull)){
                     entries[i].setXYZpos(xyzPosition);
                 }
 
@@ -413,7 +413,7 @@ namespace CarbApp{
         /// <summary>
         /// sets the value for the rotation length - this can then be used the create new positions for residues, with the proper dihedrals
         /// </summary>
-        public void setRotationDegreeStr(String rotationDegree, int length, int rotCount = 1)
+        public void setRotationDegreeStr(String rotationDegree, int length, int rotCount = 0)
         {
             rotationDegreeStr = rotationDegree;
             rotationPairNumber = 1;

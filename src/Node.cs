@@ -31,7 +31,7 @@ namespace CarbApp
         private int[] children;
         /// <summary>
         /// Link positions parallel to children. The array starts as zeros, and deleteChildWithIndex
-        /// does not clear it, so a removed child's position is still seen by the link checks.
+        /// sets a removed child's position back to zero.
         /// </summary>
         private int[] childrenLink;
         /// <summary>
@@ -256,6 +256,7 @@ namespace CarbApp
                 if (children[i] == childIndex)
                 {
                     children[i] = -1;
+                    childrenLink[i] = 0;
                 }
             }
         }
@@ -359,11 +360,11 @@ namespace CarbApp
                 }
             }
 
-            // When O6 is missing, a recursive call deletes H6 instead, and that call throws in
-            // turn if H6 is also absent.
+            // When O6 is missing, a recursive call deletes H16 instead (the name getAtomPosition
+            // also tries for O6), and that call throws in turn if H16 is also absent.
             if (!foundOMatch && fullAtomName.Equals("O6"))
             {
-                deleteAtom(6, "H");
+                deleteAtom(0, "H16");
             }
             else if (!foundOMatch)
                 throw new System.NoSuchAtomException("[Node.deleteAtom] Could not find atom name " + fullAtomName + 
@@ -502,7 +503,7 @@ namespace CarbApp
             for (int i = 0; i < entries.Length; i++)
             {
                 string temp = entries[i].getAtomName();
-                if (temp.Equals(fullAtomName))
+                if (temp != null && temp.Equals(fullAtomName))
                     entries[i].setXYZpos(xyzPosition);
             }
         }
@@ -510,7 +511,7 @@ namespace CarbApp
         /// ROTATION FUNCTIONS
         /// stores the list of possible dihedral angles for the node,
         /// its length and the starting rotation counter
-        public void setRotationDegreeStr(string rotationDegree, int length, int rotCount = 1)
+        public void setRotationDegreeStr(string rotationDegree, int length, int rotCount = 0)
         {
             // Resets the pair number to 1 and sets the cursor to rotCount mod length plus 1: with
             // length 4, rotCount 1 gives 2 and rotCount 4 gives 1. A length of 0 makes the modulo

@@ -230,13 +230,13 @@ namespace CarbApp
                 nodeName = "bAlt";
             else if (nodeName.Equals("bDlt"))
                 nodeName = "bDAlt";
-            else if (nodeName.Equals("alt6d"))
+            else if (nodeName.Equals("altd"))
                 nodeName = "aAlt6d";
-            else if (nodeName.Equals("aDlt6d"))
+            else if (nodeName.Equals("aDltd"))
                 nodeName = "aDAlt6d";
-            else if (nodeName.Equals("blt6d"))
+            else if (nodeName.Equals("bltd"))
                 nodeName = "bAlt6d";
-            else if (nodeName.Equals("bDlt6d"))
+            else if (nodeName.Equals("bDltd"))
                 nodeName = "bDAlt6d";
             else if (nodeName.Equals("ara"))
                 nodeName = "aAra";
@@ -494,7 +494,7 @@ namespace CarbApp
                         
                         // set default child linkage from mapping file
                         childLinkage = defaultSubstPos[j];
-                        if (residueName[index - 1] <= 57) // there is a digit before this capital letter set by calling method as necessary
+                        if (char.IsDigit(residueName[index - 1])) // there is a digit before this capital letter set by calling method as necessary
                         {
                             childLinkage = int.Parse(residueName[index - 1].ToString()); // this does not clear the entire digit
                             if (GlobalVar.DEBUG)
@@ -739,6 +739,7 @@ namespace CarbApp
                 string[] splitStr = streamReader.ReadLine().Split(' ');
                 if (splitStr[0].Equals(nodename))
                 {
+                    streamReader.Close();
                     return splitStr[1];
                 }
             }

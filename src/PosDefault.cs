@@ -278,19 +278,19 @@ namespace CarbApp
             {
                 nodeName = "bDAlt";
             }
-            else if (nodeName.Equals("alt6d"))
+            else if (nodeName.Equals("altd"))
             {
                 nodeName = "aAlt6d"; //convert to aAlt6d
             }
-            else if (nodeName.Equals("aDlt6d"))
+            else if (nodeName.Equals("aDltd"))
             {
                 nodeName = "aDAlt6d";
             }
-            else if (nodeName.Equals("blt6d"))
+            else if (nodeName.Equals("bltd"))
             {
                 nodeName = "bAlt6d"; //convert to bAlt6d
             }
-            else if (nodeName.Equals("bDlt6d"))
+            else if (nodeName.Equals("bDltd"))
             {
                 nodeName = "bDAlt6d";
             }
@@ -523,13 +523,12 @@ namespace CarbApp
                     if (GlobalVar.DEBUG) Console.WriteLine("\n...[PosDefault.addSubstituent] " + substituents[i].Length);
 	                residueName = residueName.Substring(0, index) + residueName.Substring(index + substituents[i].Length);
                     // Example "aDGlc6P": "P" is found at 6 and cut to give "aDGlc6", default
-                    // position 1. The '6' before it is below '9', so the position becomes 6 and
+                    // position 1. The '6' before it is a digit, so the position becomes 6 and
                     // the digit is cut, leaving "aDGlc". For "bDGlcNAc" the preceding 'c' keeps
                     // the default 2.
                     childLinkage = defaultSubstPos[i];
-                    // The test is a character comparison, so any character ordered below '9' is
-                    // passed to int.Parse, not only digits.
-                    if (residueName[index-1] < '9') 
+                    // Only a digit, 0 to 9, before the code is taken as its position.
+                    if (char.IsDigit(residueName[index-1])) 
 	                {
 	                    childLinkage = int.Parse(residueName[index-1]+string.Empty);
                         if (GlobalVar.DEBUG) Console.WriteLine("\n...[PosDefault.addSubstituent] found new childLinkage =  " + childLinkage);
@@ -761,6 +760,7 @@ namespace CarbApp
 
                 if (split[0].Equals(nodename))
                 {
+                    system.Close();
                     return split[1];
                 }
 

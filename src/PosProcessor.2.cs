@@ -696,7 +696,7 @@ namespace CarbApp
             if (rawAngles[2] != -10000)
             {
                 rawAngles[2] = Rotation.getDeg(rawAngles[2]);
-                Console.WriteLine("FINAL linkage  (3-bond linkage): #{6} {0} (1->{5}) #{7} {1}: {2}, {3}, {4}", nodes[nodeIndex].getName() , nodes[parentIndex].getName() , Convert.ToInt32(rawAngles[0]) , Convert.ToInt32(rawAngles[1]) , Convert.ToInt32(rawAngles[2]) , childLinkage , Convert.ToInt32(nodeIndex+1) , Convert.ToInt32(parentIndex+1) );
+                Console.WriteLine("FINAL linkage  (3-bond linkage): #{6} {0} ({8}->{5}) #{7} {1}: {2}, {3}, {4}", nodes[nodeIndex].getName() , nodes[parentIndex].getName() , Convert.ToInt32(rawAngles[0]) , Convert.ToInt32(rawAngles[1]) , Convert.ToInt32(rawAngles[2]) , childLinkage , Convert.ToInt32(nodeIndex+1) , Convert.ToInt32(parentIndex+1), parentLinkage );
             }
             else
             {

@@ -279,12 +279,12 @@ namespace CarbApp
                     //jiggle to check whether this solves the clash 
                     Console.WriteLine("... attempting +-10 degree shifts in psi  to avoid collisions...");
 
-                    // The body runs twice, for jiggle 10 and then -10, and stops at -30. Each pass
-                    // calls jiggleNode with 10 and re-checks, returning true as soon as a pass
-                    // clears the clash.
-                    for (int jiggle = 10; jiggle > -15; jiggle-=20)
+                    // The body runs twice. jiggleNode turns psi from where it stands, so the passes
+                    // turn by 10 and then by -20, trying psi 10 above and 10 below its placed value;
+                    // each re-checks, returning true as soon as a pass clears the clash.
+                    for (int jiggle = 10; jiggle > -25; jiggle-=30)
                     {
-                       jiggleNode(nodes, nodeIndex, parentLinkage, parentIndex, childLinkage, 10);
+                       jiggleNode(nodes, nodeIndex, parentLinkage, parentIndex, childLinkage, jiggle);
                        collide = Collision.checkCollision(nodes, nodeIndex);
 
                        if (collide == -1) { Console.WriteLine("... successful");  return true; }
@@ -626,9 +626,11 @@ namespace CarbApp
                 if (!matchFound) //also try the basic linkage of the core residues
                 {
                     // Second try: both names are reduced by PosDefault.coreResidue, keeping the
-                    // same link text and order. pair is reassigned so that the Substring below
-                    // cuts the right key length.
+                    // same link text and order, swapped as above. pair is reassigned so that the
+                    // Substring below cuts the right key length.
                     pair = PosDefault.coreResidue(currentName) + " " + parentLink + " " + childLink + " " + PosDefault.coreResidue(parentName);
+                    if (parentLinkage != 79 && parentLinkage != 77 && parentLinkage > childLinkage)
+                        pair = PosDefault.coreResidue(parentName) + " " + childLink + " " + parentLink + " " + PosDefault.coreResidue(currentName);
                     Console.WriteLine("... NOT found! ");
                     Console.Write("... so now searching  file 'dihedrals.txt' for  basic linkage '" + pair + "'");
                     
@@ -654,6 +656,8 @@ namespace CarbApp
                         // Third try flips only the parent's core name at C1; it is skipped when
                         // flipping yields the same key, since that key was just searched.
                         string altPair = PosDefault.coreResidue(currentName) + " " + parentLink + " " + childLink + " " + PosDefault.flipC1Residue(PosDefault.coreResidue(parentName));
+                        if (parentLinkage != 79 && parentLinkage != 77 && parentLinkage > childLinkage)
+                            altPair = PosDefault.flipC1Residue(PosDefault.coreResidue(parentName)) + " " + childLink + " " + parentLink + " " + PosDefault.coreResidue(currentName);
 
                         if (altPair != pair)
                         {

@@ -229,6 +229,10 @@ namespace CarbApp.Tests
 
             Assert.Contains("Build unsuccessful", output);
             Assert.False(File.Exists(Out("clash.pdb")));
+
+            // A link from the child's 3 to the parent's 1 is looked up parent first, under the
+            // residues' core names too: bDGlcp 1 3 bDGlcp, not the defaults (40 0).
+            Assert.Contains("dihedral angles = 40.001,10.001", Run("-i", "bDGlcp(3->1)bDGlcp6P", "-o", Out("swap")));
         }
 
         [Fact]
