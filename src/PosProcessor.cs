@@ -554,18 +554,14 @@ namespace CarbApp
 
             // Key format is child, link, link and parent, separated by single spaces; a matching
             // table line begins with this key followed directly by a comma.
-            string pair = currentName + " " + parentLink + " " + childLink + " " + parentName;
-           
-            //order atoms as in dihedral ordering if this isn't an O or P link
-            if (parentLinkage != 79 && parentLinkage != 77)
-            {
-                // For numeric links the lower atom number comes first: child A, parent B,
-                // parentLinkage 6 and childLinkage 1 give B 1 6 A rather than A 6 1 B.
-                if (parentLinkage > childLinkage)
-                {
-                    pair = parentName + " " + childLink + " " + parentLink + " " +  currentName;
-                }
-            }
+            //order atoms as in dihedral ordering if this isn't an O or P link: for numeric links
+            // the lower atom number comes first: child A, parent B, parentLinkage 6 and
+            // childLinkage 1 give B 1 6 A rather than A 6 1 B. Every search below keeps this order.
+            bool parentFirst = parentLinkage != 79 && parentLinkage != 77 && parentLinkage > childLinkage;
+            string key(string child, string parent) => parentFirst
+                ? parent + " " + childLink + " " + parentLink + " " + child
+                : child + " " + parentLink + " " + childLink + " " + parent;
+            string pair = key(currentName, parentName);
           
            
             string lineFromFile = string.Empty;
@@ -626,11 +622,9 @@ namespace CarbApp
                 if (!matchFound) //also try the basic linkage of the core residues
                 {
                     // Second try: both names are reduced by PosDefault.coreResidue, keeping the
-                    // same link text and order, swapped as above. pair is reassigned so that the
-                    // Substring below cuts the right key length.
-                    pair = PosDefault.coreResidue(currentName) + " " + parentLink + " " + childLink + " " + PosDefault.coreResidue(parentName);
-                    if (parentLinkage != 79 && parentLinkage != 77 && parentLinkage > childLinkage)
-                        pair = PosDefault.coreResidue(parentName) + " " + childLink + " " + parentLink + " " + PosDefault.coreResidue(currentName);
+                    // same link text and order. pair is reassigned so that the Substring below
+                    // cuts the right key length.
+                    pair = key(PosDefault.coreResidue(currentName), PosDefault.coreResidue(parentName));
                     Console.WriteLine("... NOT found! ");
                     Console.Write("... so now searching  file 'dihedrals.txt' for  basic linkage '" + pair + "'");
                     
@@ -655,9 +649,7 @@ namespace CarbApp
                         Console.WriteLine("... NOT found! ");
                         // Third try flips only the parent's core name at C1; it is skipped when
                         // flipping yields the same key, since that key was just searched.
-                        string altPair = PosDefault.coreResidue(currentName) + " " + parentLink + " " + childLink + " " + PosDefault.flipC1Residue(PosDefault.coreResidue(parentName));
-                        if (parentLinkage != 79 && parentLinkage != 77 && parentLinkage > childLinkage)
-                            altPair = PosDefault.flipC1Residue(PosDefault.coreResidue(parentName)) + " " + childLink + " " + parentLink + " " + PosDefault.coreResidue(currentName);
+                        string altPair = key(PosDefault.coreResidue(currentName), PosDefault.flipC1Residue(PosDefault.coreResidue(parentName)));
 
                         if (altPair != pair)
                         {
