@@ -1,197 +1,94 @@
+/*
+ * The driver behind the command line: Program.Main hands it the term and the flag values.
+ * processInput parses the term (InputLoader), places the residues at their template positions
+ * (PosDefault), joins and rotates them free of clashes (PosProcessor) and writes the files.
+ */
 using System;
-using System.Globalization;
-using System.Threading;
+using System.Collections.Generic;
+using System.IO;
 
 namespace CarbApp
 {
-    // The rest of GlobalVar (DEBUG, CUTOFFstructs) stands in GlobalVar.cs.
-    public static partial class GlobalVar
+    public static class Functions
     {
-        public static bool jiggle = false;
-        public static int jiggle_value = 10;
-    }
-
-
-    class Program
-    {
-        //   MAIN METHOD
-        static void Main(string[] args)
+        /// <summary>
+        /// Builds the structure for inputText and writes filename.pdb (and, unless noPSF, the PSF
+        /// files). cutoff is the number of units for a repeating term (one that starts with '-').
+        /// With findAll every collision-free structure is written, one after another, into the
+        /// same PDB file. Returns false when no structure could be built.
+        /// </summary>
+        public static bool processInput(string inputText, int cutoff, string filename, bool noPSF, string diheFileName,
+                                        bool cycleDihedrals, bool psfgenFileOutput, bool findAll)
         {
-            //  defaults
-            string input = "";
-            string output = "output";
-            string altDiheFile = "";
-            bool all = false;
-            bool conjug = false;
-            bool noPSF = true;
-            bool cycleDihedrals = false;
-            bool psfgenFileOutput = false;
-            int structsToCompare = 5;   //how many structures to compare to get conformer
-            bool append = false;   //don't seem to be able to append csv
+            InputLoader loader = new InputLoader();
+            loader.processInput(inputText, cutoff);
+            Node[] nodes = loader.getNodes();
+            if (GlobalVar.DEBUG) loader.printNodes();
 
-            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
+            PosDefault positions = new PosDefault(nodes);
+            positions.setDefaultNodePositions();
 
-            Console.WriteLine(" ----------------------------------");
-            Console.WriteLine(" ---   CarbBuilder v2.0  -----------");
-            Console.WriteLine(" ----------------------------------");
-            Console.WriteLine("--- Authors:  Jane Doe jdoe@mail.example, CarbBuilder v1 by John Roe and Jane Doe");
-            Console.WriteLine("--- CarbBuilder is distributed under:");
-            Console.WriteLine("--- The Artistic License 2.0  Copyright (c) 2015 Jane Doe");
-            Console.WriteLine("---  For structures produced, please reference:  \n--- \t Doe et al., Proceedings of the 7th IEEE International Conference on e-Science, 2011, p 395-402]");
+            PosProcessor processor = new PosProcessor(nodes, inputText, cycleDihedrals);
+            processor.joinResidues(nodes, diheFileName);
 
-            Console.WriteLine(" -----------------------------");
-
-            if (args.Length >= 1)
+            if (!findAll)
             {
-                try
-                {
-                    for (int i = 0; i < args.Length; i++)
-                    {
-                        switch (args[i])
-                        {
-                            case "-i":
-                                i++;
-                                input = args[i];
-                                break;
-                            case "-f":
-                                i++;
-                                input = Functions.getInputFromFile(args[i]);
-                                break;
-                            case "-r":
-                                i++;
-                                structsToCompare = int.Parse(args[i]);
-                                break;
-                            case "-o":
-                                i++;
-                                output = args[i];
-                                break;
-                            case "-noPSF":
-                                noPSF = true;
-                                break;
-                            case "-psfgenFile":
-                                psfgenFileOutput = true;
-                                break;
-                            case "-PSF":
-                                noPSF = false;
-                                break;
-                            case "-d":
-                                i++;
-                                altDiheFile = args[i].Replace("\\", "/");
-                                Console.WriteLine("... Alternative dihedrals file specfied: " + altDiheFile);
-                                PosProcessor.setDiheF(altDiheFile);
-                                break;
-                            case "-c":
-                                cycleDihedrals = true;
-                                break;
-                            case "-conjugate":
-                                conjug = true;
-                                break;
-                            case "-h":
-                                Functions.displayHelp();
-                                break;
-                            case "-help":
-                                Functions.displayHelp();
-                                break;
-                            case "-debug":
-                                GlobalVar.DEBUG = true;
-                                break;
-                            case "-all":
-                                all = true;
-                                break;
-                            case "-random":
-                                PosProcessor.setRandom();
-                                Console.WriteLine("... Random specified: diehdral angle values will be chosen randomly from options available");
-                                break;
-                            case "-j":
-                                i++;
-                                GlobalVar.jiggle = true;
-                                GlobalVar.jiggle_value = int.Parse(args[i]);
-                                Console.WriteLine("... Jiggle specified: will randomly adjust angles +-" + GlobalVar.jiggle_value + " degrees");
-                                break;
-
-                            default:
-
-                                Console.WriteLine("!!! Invalid command line argument:" + args[i]);
-                                break;
-                        }
-
-
-                    }
-                    if (input.Equals(""))
-                    {
-                        Console.WriteLine("!!! No input specified.");
-                        Console.WriteLine("!!! -> Use -h for a list of options.");
-                    }
-                    else
-                    {
-                        if (Functions.processInput(input, structsToCompare, output, noPSF, altDiheFile, cycleDihedrals, psfgenFileOutput, all, append, conjug))
-                        {
-                            Console.WriteLine("PDB file Built: " + output + ".pdb");
-                        }
-                        else
-                        {
-                            Console.WriteLine("Build unsuccessful - no structure files produced.");
-                        }
-                    }
-                }
-                catch (UnresolvedAtomicCollisionException e1)
-                {
-                    Console.WriteLine("\n!!! PDB file not built due to unresolved collisions. -> " + e1.Message);
-
-
-
-
-                }
-                catch (InputFormatException e2)
-                {
-                    Console.WriteLine("\n!!! Input Format error: " + e2.Message);
-                }
-
-                catch (FormatException)
-                {
-                    Console.WriteLine("\n!!! Input Format error: the input is not formatted as required by CarbBuilder.-> Use -h for help. ");
-                }
-                catch (DihedralAngleException e3)
-                {
-                    Console.WriteLine("\n!!! Rotation error - PDB file not built. " + e3.Message);
-                }
-                catch (InvalidLinkageException e4)
-                {
-                    Console.WriteLine("\n!!! Connection error - PDB file not built due to invalid linkage specification. " + e4.Message);
-                }
-                catch (UnsupportedResidueException e5)
-                {
-                    Console.WriteLine("\n!!! " + e5.Message);
-                    Console.WriteLine("Use -h for a list of current valid residue options.");
-                }
-                catch (NoSuchAtomException e6)
-                {
-                    Console.WriteLine("\n!!! " + e6.Message);
-                    Console.WriteLine("Contact jdoe@mail.example for bug fix.");
-                }
-                catch (EmptyAtomNameException e7)
-                {
-                    Console.WriteLine("\n!!! " + e7.Message);
-                    Console.WriteLine("Contact jdoe@mail.example for bug fix.");
-                }
-                catch (ArgumentOutOfRangeException)
-                {
-                    Console.WriteLine("\n!!! Some unspecified input format error occurred: - check structure specification carefully.");
-                    Console.WriteLine("!!! PDB file not built. ");
-                }
-                catch (IndexOutOfRangeException)
-                {
-                    Console.WriteLine("\n!!! Some unspecified input format error occurred: - check structure specification carefully.");
-                    Console.WriteLine("!!! PDB file not built. ");
-                }
-
+                if (!processor.findValidStructure(nodes)) return false;
+                // Atoms were numbered before the linkage atoms were deleted; number them again.
+                positions.updateAllIds();
+                processor.writePDBandPsf(nodes, filename, noPSF, psfgenFileOutput);
+                return true;
             }
-            else
+
+            List<Node[]> structures = processor.findAllValidStructures(new List<Node[]> { nodes });
+            if (structures.Count < 1) return false;
+            Console.WriteLine("... " + structures.Count + " valid structures found");
+            for (int i = 0; i < structures.Count; i++)
             {
-                Console.WriteLine("!!! No input specified.");
-                Console.WriteLine("!!! -> Use -h for a list of options.");
+                new PosDefault(structures[i]).updateAllIds();
+                processor.writePDBandPsf(structures[i], filename, noPSF, psfgenFileOutput, i > 0);
             }
+            return true;
         }
-        // MAIN METHOD ENDS
+
+        /// Reads the term from a text file: its first line that is not empty.
+        public static string getInputFromFile(string path)
+        {
+            foreach (string line in File.ReadAllLines(path))
+            {
+                if (line.Trim().Length > 0) return line.Trim();
+            }
+            return string.Empty;
+        }
+
+        public static void displayHelp()
+        {
+            Console.WriteLine("Usage: CarbBuilder -i TERM [options]");
+            Console.WriteLine("  -i TERM       build the structure of TERM, e.g. bDGlcp(1->4)bDGlcp");
+            Console.WriteLine("  -f FILE       read the term from the first line of FILE");
+            Console.WriteLine("  -o NAME       write NAME.pdb (default: output)");
+            Console.WriteLine("  -r N          number of units for a repeating term such as ->4)bDGlcp(1-> (default: 5)");
+            Console.WriteLine("  -d FILE       look up phi/psi angles in FILE first (lines 'child pos pos parent,2,phi psi,...' up to END)");
+            Console.WriteLine("  -c            cycle through the angle options for repeated identical linkages");
+            Console.WriteLine("  -all          write every collision-free structure, one after another, into NAME.pdb");
+            Console.WriteLine("  -PSF          also write NAME.psf and NAME_prePSFgen.pdb");
+            Console.WriteLine("  -noPSF        write no PSF (default)");
+            Console.WriteLine("  -psfgenFile   with -PSF, also write the psfgen script NAME_psfgen.tcl");
+            Console.WriteLine("  -debug        print debugging output");
+            Console.WriteLine("  -h, -help     print this help");
+            Console.WriteLine("Term: residues joined by (child position->parent position), the reducing end last;");
+            Console.WriteLine("  a branch stands in square brackets before its parent: aDManp(1->3)[aDManp(1->6)]bDManp");
+            Console.WriteLine("  substituents follow the name with their position: bDGlcp2NAc, aDGalp6P, bDGlcp3OMe");
+            Console.WriteLine("Residue names:");
+            StreamReader mapping = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "structureFile" + Path.DirectorySeparatorChar + "mapping.txt");
+            string names = "  ";
+            while (!mapping.EndOfStream)
+            {
+                names += mapping.ReadLine().Split(' ')[0] + " ";
+            }
+            mapping.Close();
+            Console.WriteLine(names);
+            Console.WriteLine("Substituent codes: PEtN P NAc NAm N OMe Ac A");
+        }
     }
 }
