@@ -359,7 +359,7 @@ namespace CarbApp
         /// </summary>
         private static Node resetBendingAngle(Node currentNode, Int32 parentLinkage, Node parentNode, Int32 childLinkage) {
             //This function resets the angle between the bending bonds
-            Double bothering = 68.5;
+            Double bendingAngle = 68.5;
 
             //checking debug status
             if (GlobalVar.DEBUG)
@@ -381,36 +381,36 @@ namespace CarbApp
             //if unusual atoms, then modify threshold angle
             if (currentNode.getName().Equals("NAc") || currentNode.getName().Equals("NAm"))
             {
-                bothering = 50;
+                bendingAngle = 50;
             }
             else if (currentNode.getName().Equals("N"))
             {
-                bothering = 60;
+                bendingAngle = 60;
             }
             else if (currentNode.getName().Equals("Ac"))
             {
-                bothering = 50;
+                bendingAngle = 50;
             }
 
             else if (currentNode.getName().Equals("A"))
             {
-                bothering = 50;
+                bendingAngle = 50;
             }
 
             else if (currentNode.getName().IndexOf("ribitol", StringComparison.InvariantCulture) != -1 && parentLinkage != 79)
             {
                 if(childLinkage != 1 || childLinkage != 5)
-                bothering = 10;
+                bendingAngle = 10;
             }
             else if (parentNode.getName().IndexOf("ribitol", StringComparison.InvariantCulture) != -1 && childLinkage != 79)
             {
                 if (childLinkage != 1 || childLinkage != 5)
-                    bothering = 10;
+                    bendingAngle = 10;
             }
 
             // Only the first matching name branch above changes the target; substituent names are
             // matched exactly and ribitol by substring.
-            if (GlobalVar.DEBUG) {Console.WriteLine("\n...[Connecting.resetBendingAngle]: setting bending angle to " + bothering); }
+            if (GlobalVar.DEBUG) {Console.WriteLine("\n...[Connecting.resetBendingAngle]: setting bending angle to " + bendingAngle); }
             if (GlobalVar.DEBUG) {Console.WriteLine("\n...[Connecting.resetBendingAngle]: childC " + childC[0] + childC[1] + childC[2] + " childO " + childO[0]  + " "  + childO[1]+ " " + childO[2]  +" parentC "  + parentC[0]+ " "+ parentC[1] + " " + parentC[2] ); }
 
             //getting angle between atoms
@@ -422,7 +422,7 @@ namespace CarbApp
             }
 
             //deciding how much should be rotated
-            Double rotateAngle = angleRad - Rotation.getRad(bothering);
+            Double rotateAngle = angleRad - Rotation.getRad(bendingAngle);
 
             //obtaining the normal and rotating the angle toward it
             Double[] normal = Rotation.getNormal(parentC, childO, childC);

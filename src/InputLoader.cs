@@ -66,8 +66,8 @@ namespace CarbApp
             // Tokens after the first start with '>' and a one-digit position on their own residue,
             // where the token to their left attaches; a token's last character is the position
             // that residue uses toward its parent, as in ">4)bDGlcp(1".
-            string[] chars = input.Split('-');
-            size = chars.Length;
+            string[] tokens = input.Split('-');
+            size = tokens.Length;
             nodes = new Node[size * repeat];
 
             Console.WriteLine("==================================================");
@@ -76,13 +76,13 @@ namespace CarbApp
                 Console.WriteLine("... [InputLoader.ProcessInput] length = " + nodes.Length + ", non_repeat length = " + size);
 
             // Assumption: polysaccharides have one reducing end only! 
-            string node = chars[size - 1];
+            string node = tokens[size - 1];
             // Without a '[' in the reducing-end token, the name runs from after the
             // three-character ">a)" prefix up to the last '(' if there is one; with a '[', it ends
             // at the last '['.
-            int hasParent = node.LastIndexOf('[');
+            int bracketIndex = node.LastIndexOf('[');
 
-            if (hasParent == -1)
+            if (bracketIndex == -1)
             {
                 noParentRes = false;
                 // nodes.Length is 1 only for a single-residue term that is not repeated; that
@@ -95,9 +95,9 @@ namespace CarbApp
             else
             {
                 if (nodes.Length != 1)
-                    node = node.Substring(3, hasParent - 3);
+                    node = node.Substring(3, bracketIndex - 3);
                 else
-                    node = node.Substring(0, hasParent);
+                    node = node.Substring(0, bracketIndex);
             }
             if (GlobalVar.DEBUG)
                 Console.WriteLine("... [InputLoader.ProcessInput] node[0] = " + node);
@@ -123,10 +123,10 @@ namespace CarbApp
                     Console.WriteLine("... [InputLoader.ProcessInput] repeat selected. ");
                 // In a repeat, the reducing residue's own trailing character gives its link to the
                 // last residue of the previous copy.
-                int hyphen = chars[size - 1].Length - 1;
+                int lastCharIndex = tokens[size - 1].Length - 1;
 
                 //  --- for repeat residues, need to manually add glicosidic bonds: last residue of non-repeat to first residue of repeat
-                if (chars[size - 1][hyphen] == 'O')
+                if (tokens[size - 1][lastCharIndex] == 'O')
                 {
                     if (GlobalVar.DEBUG)
                         Console.WriteLine("... [InputLoader.ProcessInput] Posphate linkage in last residue noted. ");
@@ -138,7 +138,7 @@ namespace CarbApp
                     linkage = 79;
                 }
                 else
-                    linkage = int.Parse((chars[size - 1][hyphen]) + string.Empty);
+                    linkage = int.Parse((tokens[size - 1][lastCharIndex]) + string.Empty);
                 if (GlobalVar.DEBUG)
                     Console.WriteLine("... [InputLoader.ProcessInput] parent linkage set = " + linkage);
                 // Parent index -1 stays on residue 0; processRepeat gives the copy at slot size a
@@ -148,13 +148,13 @@ namespace CarbApp
 
             int ind = 1;
             // first node linkage:
-            // The chars[size-1][0] scans for the first glicosidic bond in the string.
+            // The tokens[size-1][0] scans for the first glicosidic bond in the string.
             //   ind is the index of the next residue in the list after the first one (ind=0).
             if (nodes.Length > 1) //if it's a monosacharride continue to loop below: for (int i = size - 2; i >= 0; i--)
             {
                 // Every multi-residue term needs the reducing token to begin with '>' followed by
                 // its position; only one character is read, so the position is a single digit.
-                if (chars[size - 1][0] != '>')
+                if (tokens[size - 1][0] != '>')
                     throw new System.InputFormatException("Missing '>' for linkages between residues!");
                 // For a reducing residue named exactly Asn, Thr or Ser, the digit after '>' is
                 // ignored and the position is fixed to 4 or 3.
@@ -166,7 +166,7 @@ namespace CarbApp
                 {
                     linkage = 3;
                 }
-                else if ((chars[size - 1][1]) == 'O')
+                else if ((tokens[size - 1][1]) == 'O')
                 {
                     if (node.IndexOf("P", System.StringComparison.InvariantCulture) < 4)
                         throw new System.InputFormatException("The node " + node + " has to contain phosphate (P) for 'O' linkage!");
@@ -176,7 +176,7 @@ namespace CarbApp
                 }
                 else
                     // casts the char to an int and sets it as linkage 
-                    linkage = int.Parse((chars[size - 1][1]) + string.Empty);
+                    linkage = int.Parse((tokens[size - 1][1]) + string.Empty);
 
                 // checkChildLinkageExist throws if this position is already the parent link or a
                 // child link and otherwise returns false, so the usual path records child 1 at
@@ -203,7 +203,7 @@ namespace CarbApp
             // starting at size - 2 assumes that polysaccharide has one reducing end.
             for (int i = size - 2; i >= 0; i--)
             {
-                node = chars[i];
+                node = tokens[i];
                 // start is -1 for the first token, which has no ">a)" prefix, so the substring
                 // then begins at index 0.
                 int start = node.IndexOf(')');
@@ -244,11 +244,11 @@ namespace CarbApp
                     // residue lies beyond it. Tokens containing '[' add no forward link here;
                     // otherwise the digit after '>' is the position at which slot ind+1 attaches
                     // to this residue.
-                    if (chars[i].IndexOf('[') == -1)
+                    if (tokens[i].IndexOf('[') == -1)
                     {
-                        if (chars[i][0] != '>')
+                        if (tokens[i][0] != '>')
                             throw new System.InputFormatException("Syntax error! Missing '>' between linkages around the " + i + "th node!");
-                        if (chars[i][1] == 'O') // this is the  phosphate linkage 'O' to  "->"
+                        if (tokens[i][1] == 'O') // this is the  phosphate linkage 'O' to  "->"
                         {
                             if (node.IndexOf("P") < 4)
                                 throw new System.InputFormatException("The node " + node + " has to contain phosphate (P) for 'O' linkage!");
@@ -256,7 +256,7 @@ namespace CarbApp
                             Console.WriteLine("...[InputLoader.ProcessInput] phosphate (P)linkage detected");
                         }
                         else
-                            linkage = int.Parse(chars[i][1] + string.Empty);
+                            linkage = int.Parse(tokens[i][1] + string.Empty);
 
                         bool validLinkage = checkLinkageCorrect(node, linkage);
                         if (!validLinkage)
@@ -276,10 +276,10 @@ namespace CarbApp
 
                 // The token's last character is this residue's link toward its parent, for example
                 // 1 in "aDGlcp(1".
-                int hyp = chars[i].Length - 1;
+                int lastCharIndex = tokens[i].Length - 1;
 
                 //  --- this is for the linkage between previous residue from repeat section with present residue
-                if (chars[i][hyp] == 'O')
+                if (tokens[i][lastCharIndex] == 'O')
                 {
                     if (node.IndexOf("P") < 4)
                         throw new System.InputFormatException("The node " + node + " has to contain phosphate (P) for 'O' linkage!");
@@ -289,7 +289,7 @@ namespace CarbApp
                 }
                 else
                 {
-                    linkage = int.Parse(chars[i][hyp] + string.Empty);
+                    linkage = int.Parse(tokens[i][lastCharIndex] + string.Empty);
                 }
                 //  *** note this is where the parent glycosidic bond is set
                 int prev = ind - 1;
@@ -313,12 +313,12 @@ namespace CarbApp
                     nodes[ind].setParent(prev, linkage);
 
                     //  ---- This linkage specification  AFTER the parent is set.~!!
-                    if (chars[i + 1][0] != '>')
+                    if (tokens[i + 1][0] != '>')
                         throw new System.InputFormatException("Invalid input string format");
 
                     // Reads the '>' position from the token of slot ind-1 and records it as the
                     // child link on the walked-to parent instead.
-                    int linkage2 = int.Parse((chars[i + 1][1]) + string.Empty);
+                    int linkage2 = int.Parse((tokens[i + 1][1]) + string.Empty);
                     // is this a child node with a linkage set already?
                     if (nodes[prev].checkChildLinkageExist(linkage2))
                     {
@@ -459,12 +459,12 @@ namespace CarbApp
             }
 
             //  --- if any more numbers are left, they are further substituent positions!
-            string[] seperators = System.Text.RegularExpressions.Regex.Split(name, @"\D+");
-            if (seperators.Length > 2)
+            string[] digitGroups = System.Text.RegularExpressions.Regex.Split(name, @"\D+");
+            if (digitGroups.Length > 2)
             {
-                string[] newChildrenNodes = new string[seperators.Length - 2];
-                for (int j = 1; j < seperators.Length - 1; j++)
-                    newChildrenNodes[j - 1] = seperators[j];
+                string[] newChildrenNodes = new string[digitGroups.Length - 2];
+                for (int j = 1; j < digitGroups.Length - 1; j++)
+                    newChildrenNodes[j - 1] = digitGroups[j];
                 for (int k = 0; k < newChildrenNodes.Length; k++)
                 {
                     flag = nodes[i].setChild(0, int.Parse(newChildrenNodes[k]));

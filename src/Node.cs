@@ -325,7 +325,7 @@ namespace CarbApp
         public void deleteAtom(int linkage, string atomName)
         {
 
-            bool foundOMatch = false;
+            bool foundMatch = false;
             // Builds the target name by appending the position, so ("O", 4) gives "O4". Position
             // 77 gives the prefix plus "M", 79 gives "OP2" or "HP2", and 0 gives the bare prefix.
             string fullAtomName = atomName + string.Empty + linkage;
@@ -354,7 +354,7 @@ namespace CarbApp
                         if (GlobalVar.DEBUG)
                             Console.WriteLine("...[Node.deleteAtom]deleted " + fullAtomName + " in node " + this.getName());
                         deleteEntryIndex(i);
-                        foundOMatch = true;
+                        foundMatch = true;
                         break;
                     }
                 }
@@ -362,11 +362,11 @@ namespace CarbApp
 
             // When O6 is missing, a recursive call deletes H16 instead (the name getAtomPosition
             // also tries for O6), and that call throws in turn if H16 is also absent.
-            if (!foundOMatch && fullAtomName.Equals("O6"))
+            if (!foundMatch && fullAtomName.Equals("O6"))
             {
                 deleteAtom(0, "H16");
             }
-            else if (!foundOMatch)
+            else if (!foundMatch)
                 throw new System.NoSuchAtomException("[Node.deleteAtom] Could not find atom name " + fullAtomName + 
                                                      " to delete in node " + this.getName() + "\n Are you trying to link to " +
                                                      "a position blocked by a substituent?");
@@ -607,13 +607,13 @@ namespace CarbApp
                     pairNumber--;
                 // An out-of-range pair number is pulled back by one just above, so a cursor equal
                 // to tokens.Length reads the last token.
-                string[] dihedralAnlges = tokens[pairNumber].Split(' ');
+                string[] dihedralAngles = tokens[pairNumber].Split(' ');
 
-                dihedral[0] = 0.001 + double.Parse(dihedralAnlges[0]);
-                dihedral[1] = 0.001 + double.Parse(dihedralAnlges[1]);
+                dihedral[0] = 0.001 + double.Parse(dihedralAngles[0]);
+                dihedral[1] = 0.001 + double.Parse(dihedralAngles[1]);
                 // Only kind "3" reads a third value from the token.
                 if (tokens[0].Equals("3"))
-                    dihedral[2] = 0.001 + double.Parse(dihedralAnlges[2]);
+                    dihedral[2] = 0.001 + double.Parse(dihedralAngles[2]);
             }
             return dihedral;
         }

@@ -587,7 +587,7 @@ namespace CarbApp
                     // A bare "P" uses the "PO4" template and angle data.
                     substName = "PO4";
                 }
-                Node substiuentNode = new Node(substName);                      // Create Node object of the derivative (N-acetyl etc) 
+                Node substituentNode = new Node(substName);                      // Create Node object of the derivative (N-acetyl etc) 
                 string filename = getFilename(substName);
                 if (filename.Equals("NULL"))
                 {
@@ -599,7 +599,7 @@ namespace CarbApp
                 {
                     if (GlobalVar.DEBUG) Console.WriteLine("\n...[PosDefault.addDerivative] Reading configuration file for derivative " + substName + " : " + filename);
                     Entry[] oldEntries = getDefault(filename);                  //Configuration file
-                    substiuentNode.setEntries(oldEntries);                      // Read configuration file for derivative node            
+                    substituentNode.setEntries(oldEntries);                      // Read configuration file for derivative node            
 
                     // Fixed position passed for the substituent side of the bond, used alike for
                     // the angle lookup, the bond, both rotations and the oxygen deletion below.
@@ -637,37 +637,37 @@ namespace CarbApp
 
 
                     if (GlobalVar.DEBUG)
-                        Console.WriteLine("\n...[PosDefault.addDerivative] connecting and bending " + substiuentNode.getName() +
+                        Console.WriteLine("\n...[PosDefault.addDerivative] connecting and bending " + substituentNode.getName() +
                         " at column " + childLinkageDeriv + " and  " + tempNode.getName() + " at  position " + childLinkage);
 
                     // Bonds the substituent to tempNode at the chosen position; the rotations that
                     // follow act on the returned node.
-                    substiuentNode = Connecting.bondNodes(substiuentNode, childLinkageDeriv, tempNode, childLinkage);
+                    substituentNode = Connecting.bondNodes(substituentNode, childLinkageDeriv, tempNode, childLinkage);
 
                
                     if (GlobalVar.DEBUG)
-                        Console.WriteLine("\n...[PosDefault.addDerivative] rotating " + substiuentNode.getName()
+                        Console.WriteLine("\n...[PosDefault.addDerivative] rotating " + substituentNode.getName()
                              + " to phi=" + rotationAngles[0] + ", psi=" + rotationAngles[1]);
 
                     // Phi is set before psi, and psi is measured after the phi rotation has been
                     // applied.
-                    substiuentNode = rotatePhi(tempNode,childLinkage,substiuentNode,childLinkageDeriv,rotationAngles[0]);
+                    substituentNode = rotatePhi(tempNode,childLinkage,substituentNode,childLinkageDeriv,rotationAngles[0]);
 
-                    substiuentNode = rotatePsi(tempNode, childLinkage, substiuentNode, childLinkageDeriv, rotationAngles[1]);
+                    substituentNode = rotatePsi(tempNode, childLinkage, substituentNode, childLinkageDeriv, rotationAngles[1]);
                
                     string abbrev = tempNode.getNodeAbbrev();
                     if (GlobalVar.DEBUG)
                     {
-                        string abbrev2 = substiuentNode.getNodeAbbrev();
+                        string abbrev2 = substituentNode.getNodeAbbrev();
                         Console.WriteLine("\n...[PosDefault.addDerivative] changing total resname from " + abbrev2 + " to "
                                           + abbrev);
                     }
                     // Gives the substituent's atoms tempNode's residue abbreviation so the merged
                     // atoms read as one residue.
-                    substiuentNode.updateNodeAbbrev(abbrev);
+                    substituentNode.updateNodeAbbrev(abbrev);
 
                     if (GlobalVar.DEBUG)
-                        Console.WriteLine("\n...[PosDefault.addDerivative] after rotation, deleting linkage atom in " + substiuentNode.getName());
+                        Console.WriteLine("\n...[PosDefault.addDerivative] after rotation, deleting linkage atom in " + substituentNode.getName());
                     // Which side loses its linking atom depends on the substituent: N-type and
                     // phosphate codes drop the sugar's O, "A" drops the sugar's C, and any other
                     // code drops the substituent's O.
@@ -685,11 +685,11 @@ namespace CarbApp
                     }
                     else
                     {
-                        substiuentNode.deleteAtom(childLinkageDeriv, "O");				               // delete derivative's O that forms glycosidic linkage               
+                        substituentNode.deleteAtom(childLinkageDeriv, "O");				               // delete derivative's O that forms glycosidic linkage               
                     }
   
 
-                    oldEntries = substiuentNode.getEntries();
+                    oldEntries = substituentNode.getEntries();
                     // Appends the substituent's atoms to tempNode's entries.
                     tempNode.extendEntries(oldEntries);
                 }
@@ -751,21 +751,21 @@ namespace CarbApp
 
             //"NULL" indicates a node that does not exist
 
-            string file = String.Empty;
-            StreamReader system = new StreamReader(path + Path.DirectorySeparatorChar + "structureFile" + Path.DirectorySeparatorChar + "mapping.txt");
-            while (!system.EndOfStream)
+            string line = String.Empty;
+            StreamReader mapping = new StreamReader(path + Path.DirectorySeparatorChar + "structureFile" + Path.DirectorySeparatorChar + "mapping.txt");
+            while (!mapping.EndOfStream)
             {
-                file = system.ReadLine();
-                string[] split = file.Split(new char[1] { ' ' });
+                line = mapping.ReadLine();
+                string[] split = line.Split(new char[1] { ' ' });
 
                 if (split[0].Equals(nodename))
                 {
-                    system.Close();
+                    mapping.Close();
                     return split[1];
                 }
 
             }
-            system.Close();
+            mapping.Close();
             return "NULL";
         }
 
