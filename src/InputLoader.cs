@@ -444,7 +444,7 @@ namespace CarbApp
                 int tomove = index - 1;
                 char ch = name[tomove];
                 // finds the first conversion from number to a char.
-                while (ch > 47 && ch < 58)
+                while (ch >= '0' && ch <= '9')
                 {
                     flag = nodes[i].setChild(0, int.Parse(ch + string.Empty));
                     if (!flag)

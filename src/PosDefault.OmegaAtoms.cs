@@ -342,7 +342,7 @@ namespace CarbApp
             name = nodeName.Substring(temp1); // this assumes the preceeding alpha character is a number
             
             for(int i = temp1 + 1; i < nodeName.Length; i++){
-                if (nodeName[i] > 64 && nodeName[i] < 91) // all upper it ended after previous number with a "_"
+                if (nodeName[i] >= 'A' && nodeName[i] <= 'Z') // all upper it ended after previous number with a "_"
                     {
                         name = nodeName.Substring(temp1,i - temp1);
                         this.nodes[0].setName(this.nodes[0].getName() + nodeName.Substring(i));
@@ -376,7 +376,7 @@ namespace CarbApp
 
             // scan backwards
             charDigit = nodeName[index];
-            while (charDigit > 47 && charDigit < 58){ // is a digit added digit points to
+            while (charDigit >= '0' && charDigit <= '9'){ // is a digit added digit points to
            // add a derivative to child linkage d
                 childLinkage = int.Parse(charDigit.ToString());
                 if(GlobalVar.DEBUG)
@@ -408,7 +408,7 @@ namespace CarbApp
             
             // scan backwards
             charDigit = nodeName[index];
-            while (charDigit > 47 && charDigit < 58)
+            while (charDigit >= '0' && charDigit <= '9')
             { // is a digit added digit points to
                 // subtract from index the three extra characters
                 index -= 2;

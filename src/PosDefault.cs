@@ -392,7 +392,7 @@ namespace CarbApp
             string lastSubName = nodeName.Substring(index);
             for (int j = index + 1; j < nodeName.Length; j++)
             {
-                if (nodeName[j] > 64 && nodeName[j] < 91)
+                if (nodeName[j] >= 'A' && nodeName[j] <= 'Z')
                 {
                     lastSubName = nodeName.Substring(index, j - index);
                     nodes[0].setName(nodes[0].getName() + nodeName.Substring(j));
@@ -430,7 +430,7 @@ namespace CarbApp
         {
             int index = nodeName.IndexOf(subName, StringComparison.InvariantCulture);
             Char childC = nodeName[index];
-            while (childC > 47 && childC < 58)
+            while (childC >= '0' && childC <= '9')
             {
                 int childLinkage = int.Parse(childC + string.Empty);
                 if (GlobalVar.DEBUG) Console.WriteLine("\n...[PosDefault.addSubWithDigit ] adding" + subName);
@@ -461,7 +461,7 @@ namespace CarbApp
         {
             int index = nodeName.IndexOf(subName);
             Char childC = nodeName[index];
-            while (childC > 47 && childC < 58)
+            while (childC >= '0' && childC <= '9')
             {
                 index -= 2;
                 if (nodeName[index + 1] != ',')
@@ -631,7 +631,6 @@ namespace CarbApp
                         Console.WriteLine("\n...[PosDefault.addDerivative] rotating " + substName + " at " + childLinkageDeriv +
                                " and " + childLinkage + " by " + rotateAngle);
 
-                    int pos = (int)(rotateAngle[0]);
                     // Element 0 is used as phi and element 1 as psi below.
                     double[] rotationAngles = getRotationDegree(rotateAngle);
 
@@ -928,7 +927,7 @@ namespace CarbApp
         private int getFirstDigitIndex(string line)
         {
             int i = 0;
-            for (; line[i] > 57 && i < line.Length - 1; i++) ;
+            for (; line[i] > '9' && i < line.Length - 1; i++) ;
 
             return i;
         }
@@ -936,7 +935,7 @@ namespace CarbApp
         private int getLastDigitIndex(string line)
         {
             int i = line.Length - 1;
-            for (; line[i] > 57 && i > 0; i--) ;
+            for (; line[i] > '9' && i > 0; i--) ;
 
             return i;
         }
