@@ -328,7 +328,7 @@ namespace CarbApp
             bool foundMatch = false;
             // Builds the target name by appending the position, so ("O", 4) gives "O4". Position
             // 77 gives the prefix plus "M", 79 gives "OP2" or "HP2", and 0 gives the bare prefix.
-            string fullAtomName = atomName + string.Empty + linkage;
+            string fullAtomName = atomName + linkage;
             if (linkage == 77)
                 fullAtomName = atomName + "M";
             else if (linkage == 79 && atomName.Equals("O"))
@@ -336,7 +336,7 @@ namespace CarbApp
             else if (linkage == 79 && atomName.Equals("H"))
                 fullAtomName = atomName + "P2";
             else if (linkage == 0)
-                fullAtomName = atomName + string.Empty;
+                fullAtomName = atomName;
 
             //the exception of O6/H6, H6 is not defined in the getterminal.txt file as in the 
             //.pdb file.Thus we change the name of the atom that will be deleted, so this is handled when alignAllChilds()
@@ -423,7 +423,7 @@ namespace CarbApp
                 throw new System.EmptyAtomNameException("Atom name is empty");
             }
             //the exceptions: hydrogen
-            string fullAtomName = atom + string.Empty + atomNumber;
+            string fullAtomName = atom + atomNumber;
             // Uses the same naming as deleteAtom, plus 78 with "O" giving "OM2"; the first entry
             // with that name is returned.
             if (atomNumber == 77)
@@ -435,7 +435,7 @@ namespace CarbApp
             else if (atomNumber == 78 && atom.Equals("O"))
                 fullAtomName = atom + "M2";
             else if (atomNumber == 0)
-                fullAtomName = atom + string.Empty;
+                fullAtomName = atom;
 
             double[] position = { -10000, -10000, -10000 };
             for (int i = 0; i < entries.Length; i++)
@@ -496,9 +496,9 @@ namespace CarbApp
         {
             // Unlike getAtomPosition, only position 0 gets special naming here, and every entry
             // with a matching name is updated.
-            string fullAtomName = atom + string.Empty + atomNumber;
+            string fullAtomName = atom + atomNumber;
             if (atomNumber == 0)
-                fullAtomName = atom + string.Empty;
+                fullAtomName = atom;
 
             for (int i = 0; i < entries.Length; i++)
             {
@@ -519,7 +519,7 @@ namespace CarbApp
             rotationDegreeStr = rotationDegree;
             rotationPairNumber = 1;
             rotationLength = length;
-            rotationCounter = (rotCount) % length + 1;
+            rotationCounter = rotCount % length + 1;
             if (GlobalVar.DEBUG)
                 Console.WriteLine("...[Node.SetRotationDegrreStr] node = " + this.name + " rotationCounter = " + rotationCounter +
                                   " length" + length + " rotCount" + rotCount);
@@ -575,13 +575,13 @@ namespace CarbApp
 
             if (GlobalVar.DEBUG)
                 Console.WriteLine(">>>[PosProcessor.getNextRotationDegree]  getting next angle");
-            double[] pair = (getRotatePair(rotationDegreeStr, rotationCounter));
+            double[] pair = getRotatePair(rotationDegreeStr, rotationCounter);
             if (GlobalVar.DEBUG)
                 Console.WriteLine(">>>[PosProcessor.getNextRotationDegree]  got  next angle");
 
             // Advances after reading, so the next call returns the following candidate.
             rotationCounter++;
-            return (pair);
+            return pair;
         }
         /// reads the dihedral angles with the given pair number from the rotation string
         private double[] getRotatePair(string rotatingStr, int pairNumber)

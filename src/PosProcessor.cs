@@ -185,11 +185,9 @@ namespace CarbApp
         /// <returns>true if a valid structure is built, false if not</returns>
         public bool findValidStructure(Node[] nodes)
         {
-            bool relink = new bool();
-
             // Depth-first backtracking from node 1; on success the nodes array holds the placed
             // residues.
-            relink = recursiveLinking(nodes, 1);
+            bool relink = recursiveLinking(nodes, 1);
            
             if (!relink)
             {

@@ -87,7 +87,7 @@ namespace CarbApp
                                 i++;
                                 // A non-integer value throws FormatException, which is caught
                                 // below.
-                                cutoff = int.Parse(string.Empty + args[i]);
+                                cutoff = int.Parse(args[i]);
                                 break;
                             case "-o":
                                 //set filename
