@@ -37,7 +37,7 @@ namespace CarbApp
                     if (nameA == null || Entry.getElement(nameA).Equals("H")) continue;
                     if (j == parentIndex && nameA == linkAtoms[2]) continue;
                     // The linking C itself or an atom bonded to it.
-                    bool atLinkC = a.distanceTo(linkC) < 1.75;
+                    bool atLinkC = a.distanceTo(linkC) < GeneratePsf.BONDdistance;
                     foreach (Entry b in other)
                     {
                         string nameB = b.getAtomName();

@@ -16,6 +16,9 @@ namespace CarbApp
 {
     class GeneratePsf
     {
+        /// Two heavy atoms of one residue closer than this, in Angstrom, are bonded.
+        public const double BONDdistance = 1.75;
+
         private Node[] nodes;
         private List<Entry> atoms = new List<Entry>();
         private List<int> atomNode = new List<int>();
@@ -40,7 +43,7 @@ namespace CarbApp
                 for (int b = a + 1; b < atoms.Count && atomNode[b] == atomNode[a]; b++)
                 {
                     bool hydrogen = Entry.getElement(atoms[a].getAtomName()) == "H" || Entry.getElement(atoms[b].getAtomName()) == "H";
-                    if (atoms[a].distanceTo(atoms[b]) < (hydrogen ? 1.25 : 1.75)) addBond(a, b);
+                    if (atoms[a].distanceTo(atoms[b]) < (hydrogen ? 1.25 : BONDdistance)) addBond(a, b);
                 }
             }
             for (int i = 1; i < nodes.Length; i++)
