@@ -552,9 +552,10 @@ namespace CarbApp
 
             // Key format is child, link, link and parent, separated by single spaces; a matching
             // table line begins with this key followed directly by a comma.
-            //order atoms as in dihedral ordering if this isn't an O or P link: for numeric links
-            // the lower atom number comes first: child A, parent B, parentLinkage 6 and
-            // childLinkage 1 give B 1 6 A rather than A 6 1 B. Every search below keeps this order.
+            //order atoms as in dihedral ordering if this isn't an O or P link
+            // For numeric links the lower atom number comes first: child A, parent B,
+            // parentLinkage 6 and childLinkage 1 give B 1 6 A rather than A 6 1 B. Every search
+            // below keeps this order.
             bool parentFirst = parentLinkage != 79 && parentLinkage != 77 && parentLinkage > childLinkage;
             string key(string child, string parent) => parentFirst
                 ? parent + " " + childLink + " " + parentLink + " " + child
